@@ -78,7 +78,7 @@ namespace MetroLightKit.ConvertSvg
         /// <summary>
         /// Gestionnaire de synchronisation des fichiers *.txt
         /// </summary>
-        private readonly FileSystemWatcher _fsWatch = new FileSystemWatcher(".\\","_*.txt");
+        private readonly FileSystemWatcher _fsWatch = new FileSystemWatcher(".","_*.txt");
 
         /// <summary>
         /// Folder etreatment
