@@ -185,9 +185,9 @@ namespace MetroLightKit.ConvertSvg
                     }
                     string f = files[iCount];
                     ConvertSvgToXamlResourceWithXsl(f);
-                    // Computed from the zero-based index, so the last file reports just under 100,
-                    // e.g. 3 files give 0, 33 and 66.
-                    int percent = GetPercent(iCount);
+                    // The file just converted is number iCount + 1, so the last file reports 100,
+                    // e.g. 3 files give 33, 66 and 100.
+                    int percent = GetPercent(iCount + 1);
                     OnReturnMessageWorker(new MessageWorkerArgs(TypeMessage.Information, percent, " > {0} ", f));
                 }
             }
@@ -425,7 +425,8 @@ namespace MetroLightKit.ConvertSvg
         /// <returns></returns>
         public int GetPercent(int iCount)
         {
-            return (int)(iCount / _percentScale);
+            // Rounded first, so a last item that divides to 99.999... (7 of 7) still gives 100.
+            return (int)Math.Round(iCount / _percentScale, 6);
         }
 
 

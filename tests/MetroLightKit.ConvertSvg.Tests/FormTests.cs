@@ -7,6 +7,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Windows.Forms;
+using System.Xml;
 using MetroLightKit.ConvertSvg.Properties;
 using Xunit;
 
@@ -221,6 +222,27 @@ namespace MetroLightKit.ConvertSvg.Tests
                 Ui.WaitFor(() => DateTime.Now > end);
                 Assert.Equal(2, sites.Items.Count);
             }
+        }
+
+        [Fact]
+        public void ThePrefixNamesTheStylesOfTheResource()
+        {
+            string dir = Ui.NewDirectory();
+            File.WriteAllText(Path.Combine(dir, "arrow.svg"), "<svg><path d='M0 0'/></svg>");
+            string xaml = Path.Combine(dir, "icons.xaml");
+            using (var form = new Main())
+            {
+                form.Show();
+                Ui.Find<ComboBox>(form, "cbSources").Text = dir;
+                Ui.Find<ComboBox>(form, "cbDestination").Text = xaml;
+                Ui.Find<TextBox>(form, "tbPrefix").Text = "ico";
+                Ui.Find<Button>(form, "btPhase2").PerformClick();
+                Ui.WaitFor(() => Ui.Find<Button>(form, "btPhase2").Enabled);
+                Assert.Equal("End", Ui.Find<Label>(form, "lbTraitements").Text);
+            }
+            var doc = new XmlDocument();
+            doc.Load(xaml);
+            Assert.Equal("icoarrow", doc.DocumentElement["Style"].GetAttribute("Name", "http://schemas.microsoft.com/winfx/2006/xaml"));
         }
 
         [Fact]
