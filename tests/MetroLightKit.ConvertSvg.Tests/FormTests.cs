@@ -34,24 +34,19 @@ namespace MetroLightKit.ConvertSvg.Tests
         private static void RunProgram(Action<Main> check)
         {
             ExceptionDispatchInfo failure = null;
-            var timer = new Timer { Interval = 50 };
-            timer.Tick += (s, e) =>
+            Ui.WhenOpen(f => f is Main, form =>
             {
-                timer.Stop();
-                var form = Application.OpenForms.OfType<Main>().Single();
                 try
                 {
-                    check(form);
+                    check((Main)form);
                 }
                 catch (Exception ex)
                 {
                     failure = ExceptionDispatchInfo.Capture(ex);
                 }
                 form.Close();
-            };
-            timer.Start();
+            });
             Program.Main();
-            timer.Dispose();
             if (failure != null)
             {
                 failure.Throw();
@@ -161,16 +156,8 @@ namespace MetroLightKit.ConvertSvg.Tests
                 form.Show();
                 var sources = Ui.Find<ComboBox>(form, "cbSources");
                 sources.Text = dir;
-                var timer = new Timer { Interval = 50 };
-                timer.Tick += (s, e) =>
-                {
-                    timer.Stop();
-                    var dialog = Application.OpenForms.Cast<Form>().Single(f => !(f is Main));
-                    dialog.Controls.OfType<Button>().Single(b => b.Text == "OK").PerformClick();
-                };
-                timer.Start();
+                Ui.WhenOpen(f => !(f is Main), dialog => dialog.Controls.OfType<Button>().Single(b => b.Text == "OK").PerformClick());
                 Ui.Find<Button>(form, "btSource").PerformClick();
-                timer.Dispose();
 
                 Assert.Equal(dir, sources.SelectedItem);
             }
@@ -185,18 +172,13 @@ namespace MetroLightKit.ConvertSvg.Tests
             {
                 form.Show();
                 Ui.Find<ComboBox>(form, "cbDestination").Text = "/no/such/icons.xaml";
-                var timer = new Timer { Interval = 50 };
-                timer.Tick += (s, e) =>
+                Ui.WhenOpen(f => !(f is Main), box =>
                 {
-                    timer.Stop();
-                    var box = Application.OpenForms.Cast<Form>().Single(f => !(f is Main));
                     // Mono's message box keeps its text in this field.
                     shown = (string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
                     box.Close();
-                };
-                timer.Start();
+                });
                 Ui.Find<Button>(form, "btOpenDestination").PerformClick();
-                timer.Dispose();
             }
             Assert.Equal("Impossible d'ouvrir : /no/such/icons.xaml", shown);
         }

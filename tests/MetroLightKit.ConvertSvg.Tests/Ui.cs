@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -43,6 +44,21 @@ namespace MetroLightKit.ConvertSvg.Tests
                 Application.DoEvents();
                 Thread.Sleep(10);
             }
+        }
+
+        /// <summary>
+        /// Acts on the open form that fits once the message loop of Application.Run or of a modal
+        /// dialog runs.
+        /// </summary>
+        internal static void WhenOpen(Func<Form, bool> which, Action<Form> act)
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                timer.Dispose();
+                act(Application.OpenForms.Cast<Form>().Single(which));
+            };
+            timer.Start();
         }
 
         internal static string NewDirectory()
