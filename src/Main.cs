@@ -615,6 +615,8 @@ namespace MetroLightKit.ConvertSvg
             // Events are marshalled to this form's thread, so the handler can touch the combo
             // boxes directly.
             _fsWatch.SynchronizingObject = this;
+            // Detached first, so clicking a label again does not attach the handler twice.
+            _fsWatch.Changed-=_fsWatch_Changed;
             _fsWatch.Changed+=_fsWatch_Changed;
             _fsWatch.EnableRaisingEvents = true;
             
@@ -1025,7 +1027,7 @@ namespace MetroLightKit.ConvertSvg
             fileSelection.CheckFileExists = false;
             if (!string.IsNullOrWhiteSpace(cbDestination.Text))
             {
-                fileSelection.InitialDirectory = cbDestination.Text;
+                fileSelection.InitialDirectory = Path.GetDirectoryName(cbDestination.Text);
             }
             if (fileSelection.ShowDialog() == DialogResult.OK)
             {

@@ -117,9 +117,13 @@ namespace MetroLightKit.ConvertSvg
             }
             var hap = new HtmlAgilityPack.HtmlDocument();
             hap.Load(html);
-            // SelectNodes returns null when nothing matches, so a page without icons throws here
-            // and stops the download phase.
+            // SelectNodes returns null when nothing matches, so a page without icons saves nothing
+            // and the next page is fetched.
             HtmlAgilityPack.HtmlNodeCollection nodes = hap.DocumentNode.SelectNodes(Site.XpathSvgs);
+            if (nodes == null)
+            {
+                return;
+            }
             // Progress is per page: the percent restarts at each page of a numbered range.
             InitCounter(nodes.Count);
             int iCount = 0;
@@ -314,13 +318,15 @@ namespace MetroLightKit.ConvertSvg
                                     var canvas = xdoc.CreateElement("Canvas", "http://schemas.microsoft.com/winfx/2006/xaml/presentation");
                                     // Elements still holding a canvas offset after the zero
                                     // offsets were removed are moved into a new canvas; top runs
-                                    // before left so an element with both moves once.
+                                    // before left so an element with both moves once. When the
+                                    // top element itself moves, the new canvas takes its place.
                                     PopulateElement(canvas, xdocFragment.SelectNodes(".//@Canvas.Top"));
                                     PopulateElement(canvas, xdocFragment.SelectNodes(".//@Canvas.Left"));
                                     if (canvas.ChildNodes.Count > 0)
                                     {
-                                        // Attach canvas to the first node of the fragment
-                                        xdocFragment.FirstChild.AppendChild(canvas);
+                                        // Attach canvas to the first node of the fragment, or to
+                                        // the fragment itself when its only node was moved
+                                        (xdocFragment.FirstChild ?? xdocFragment).AppendChild(canvas);
                                     }
                                     if (xdocFragment.FirstChild != null)
                                     {

@@ -88,17 +88,18 @@ namespace MetroLightKit.ConvertSvg.Tests
         }
 
         [Fact]
-        public void DownloadFetchesEveryPageOfTheChosenSiteAndCountsANamelessIcon()
+        public void DownloadFetchesEveryPageOfTheChosenSitePastOneWithoutIconsAndCountsANamelessIcon()
         {
             var pages = new Dictionary<string, string>
             {
-                { "page1.html", string.Format(Icons, "arrow") },
-                { "page2.html", string.Format(Icons, "star") + "<div><svg></svg></div>" },
+                { "page1.html", "<p>no icon</p>" },
+                { "page2.html", string.Format(Icons, "arrow") },
+                { "page3.html", string.Format(Icons, "star") + "<div><svg></svg></div>" },
             };
             string dir = Ui.NewDirectory();
             using (var server = new Pages(pages))
             {
-                File.WriteAllLines("_site.txt", new[] { "http://other.invalid/x.html //a ../b", server.Root + "page[1-2].html //div/svg ../b" });
+                File.WriteAllLines("_site.txt", new[] { "http://other.invalid/x.html //a ../b", server.Root + "page[1-3].html //div/svg ../b" });
                 using (var form = new Main())
                 {
                     form.Show();

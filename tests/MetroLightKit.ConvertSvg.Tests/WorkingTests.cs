@@ -81,6 +81,24 @@ namespace MetroLightKit.ConvertSvg.Tests
         }
 
         [Fact]
+        public void ADrawingWhoseTopElementHasAnOffsetIsKeptInACanvasAndTheNextFileConverts()
+        {
+            string dir = Ui.NewDirectory();
+            File.WriteAllText(Path.Combine(dir, "a.svg"), "<svg/>");
+            File.WriteAllText(Path.Combine(dir, "b.svg"), "<svg/>");
+            File.WriteAllText(Path.Combine(dir, "offset.xsl"), "<xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform' xmlns='" + Xaml
+                + "'><xsl:template match='/'><Path Canvas.Left='5' Data='M0 0'/></xsl:template></xsl:stylesheet>");
+            string xaml = Path.Combine(dir, "icons.xaml");
+            new Working { SvgDirectoryPath = dir, XamlResourceFileOut = xaml, XslTransfromFile = Path.Combine(dir, "offset.xsl") }.ConvertSvgToXamlResource();
+
+            var doc = new XmlDocument();
+            doc.Load(xaml);
+            var ns = new XmlNamespaceManager(doc.NameTable);
+            ns.AddNamespace("p", Xaml);
+            Assert.Equal(2, doc.SelectNodes("//p:ControlTemplate/p:Canvas/p:Path[@Canvas.Left='5']", ns).Count);
+        }
+
+        [Fact]
         public void PercentsStayInTheirBoundsAndTheLastItemGives100()
         {
             Assert.Equal(1, new MessageWorkerArgs(TypeMessage.Information, 0, "m").Percent);
